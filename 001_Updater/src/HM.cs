@@ -13,7 +13,7 @@ namespace Updater
 
         public static string DownloadManifest( string url )
         {
-            var request = (HttpWebRequest)WebRequest.Create(url);
+            var request = WebRequest.Create(url);
 
             using( var response = request.GetResponse() )
             using( var reader = new StreamReader(response.GetResponseStream()) )
