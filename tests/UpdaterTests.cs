@@ -9,6 +9,7 @@ using Xunit;
 
 public class UpdaterTests
 {
+    static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
     readonly string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
     string Game => Path.Combine(root, "game");
     string Updates => Path.Combine(root, "updates");
@@ -18,7 +19,7 @@ public class UpdaterTests
     string Run( params string[] args )
     {
         Directory.CreateDirectory(Game);
-        var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Updater.exe");
+        var exe = Path.Combine(Bin, "Updater.exe");
         var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
         {
             WorkingDirectory = Game, UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true
@@ -69,7 +70,7 @@ public class UpdaterTests
         Write(Game, "old.txt", "old");
         Write(Game, "OldFolder/old.txt", "old");
         Write(Game, "UpdateRemoveList.txt", "old.txt\nOldFolder\n");
-        File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "game.sh"), Path.Combine(Game, "game.sh"));
+        File.Copy(Path.Combine(Bin, "game.sh"), Path.Combine(Game, "game.sh"));
 
         if( source == "file" )
             Run(UpdatesUrl, "./game.sh");
