@@ -69,7 +69,8 @@ public class UpdaterTests
         Write(Game, "changed.txt", "v1");
         Write(Game, "old.txt", "old");
         Write(Game, "OldFolder/old.txt", "old");
-        Write(Game, "UpdateRemoveList.txt", "old.txt\nOldFolder\n");
+        Write(root, "Sibling/kept.txt", "kept");
+        Write(Game, "UpdateRemoveList.txt", "old.txt\nOldFolder\n..\\Sibling\n");
         File.Copy(Path.Combine(Bin, "game.sh"), Path.Combine(Game, "game.sh"));
 
         if( source == "file" )
@@ -83,6 +84,8 @@ public class UpdaterTests
         Assert.Equal("local", Read("same.txt"));
         Assert.Equal(manifest, Read("UpdateManifest.txt"));
         Assert.False(Exists("old.txt") || Exists("OldFolder") || Exists("UpdateRemoveList.txt"));
+        Assert.True(File.Exists(Path.Combine(root, "Sibling/kept.txt")));
+        Assert.Contains("Unable to remove ..\\Sibling", Read("UpdateLog.txt"));
         Assert.EndsWith("Update finished", Read("UpdateLog.txt").Trim());
         for( int i = 0; i < 100 && !Exists("game-started.log"); i++ )
             Thread.Sleep(100);

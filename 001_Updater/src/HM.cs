@@ -99,7 +99,7 @@ namespace Updater
             }
         }
 
-        private static bool IsInsideFolder( string baseDir, string filePath )
+        internal static bool IsInsideFolder( string baseDir, string filePath )
         {
             var root = Path.GetFullPath(baseDir).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             return Path.GetFullPath(filePath).StartsWith(root, StringComparison.OrdinalIgnoreCase);

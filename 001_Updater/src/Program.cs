@@ -84,6 +84,8 @@ namespace Updater
                     // It's ok if this fails (delete all as admin to prevent this from happening)
                     try
                     {
+                        if( (Directory.Exists(path) || File.Exists(path)) && !HM.IsInsideFolder(Environment.CurrentDirectory, path) )
+                            throw new IOException("Path is outside the game folder: " + path);
                         if( Directory.Exists(path) ) Directory.Delete(path, true);
                         if( File.Exists(path) ) File.Delete(path);
                     }
