@@ -70,8 +70,7 @@ namespace Updater
 
         public static void DownloadFiles( StreamWriter sw, string baseUrl, List<string> filesToDownload )
         {
-            var webClient = new WebClient();
-
+            using( var webClient = new WebClient() )
             foreach( var path in filesToDownload )
             {
                 WL(sw, "Downloading " + path);

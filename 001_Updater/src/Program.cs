@@ -112,7 +112,7 @@ namespace Updater
         {
             var commandLine = Environment.CommandLine;
             var splitCommandLine = commandLine.Split('"');
-            var path = splitCommandLine.Length > 1 ? splitCommandLine[1] : Environment.GetCommandLineArgs()[0];
+            var path = commandLine.StartsWith("\"") ? splitCommandLine[1] : Environment.GetCommandLineArgs()[0];
             var index = path.LastIndexOf('\\');
             if( index == -1 ) return;
             var dir = path.Substring(0, index);
