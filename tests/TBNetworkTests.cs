@@ -11,7 +11,7 @@ public class TBNetworkTests
 		string.Join(",", g.Teams.Select(t => string.Join(" ", t.ID, t.Number, t.Name, t.Description, t.UserID, t.UserAlias, t.Alliance))));
 
 	[Fact]
-	public void SharedGameComesBackWholeFromBinaryFormatter()
+	public void SharedGameComesBackFromBinaryFormatterWithoutItsPassword()
 	{
 		var game = new SharedGame { ID = 7, CreatorID = 3, PlayerIDs = new[] { 3, 9 }, PlayerAliases = new[] { "Ann", "Bo" },
 			Name = "Duel", MapPackName = "Classic", MapName = "Islands", Password = "secret", Teams = new[] {
@@ -22,6 +22,9 @@ public class TBNetworkTests
 		new BinaryFormatter().Serialize(stream, game);
 		stream.Position = 0;
 
-		Assert.Equal(Values(game), Values((SharedGame)new BinaryFormatter().Deserialize(stream)));
+		var copy = (SharedGame)new BinaryFormatter().Deserialize(stream);
+		Assert.Null(copy.Password);
+		game.Password = null;
+		Assert.Equal(Values(game), Values(copy));
 	}
 }

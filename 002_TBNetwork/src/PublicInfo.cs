@@ -61,6 +61,10 @@ namespace TBNetwork
 		private string _Name;
 		private string _MapPackName;
 		private string _MapName;
+		/// <summary>
+		/// Left out of serialization, so that the clients that receive this game don't learn its password.
+		/// </summary>
+		[NonSerialized]
 		private string _Password;
 		public SharedTeam[] Teams;
 
