@@ -109,14 +109,14 @@ public class UpdaterTests
     [Fact]
     public void ManifestRulesPickMissingAndChangedFiles()
     {
-        var local = HM.ParseManifest("same.txt|1\n\nchanged.txt|1\n");
-        var remote = HM.ParseManifest(" Same.TXT |1\nchanged.txt|2\n\nData\\New.txt|1\n");
+        var local = HttpManager.ParseManifest("same.txt|1\n\nchanged.txt|1\n");
+        var remote = HttpManager.ParseManifest(" Same.TXT |1\nchanged.txt|2\n\nData\\New.txt|1\n");
         Assert.Equal(new[] { "same.txt", "changed.txt", "data\\new.txt" }, remote.Keys);
         Assert.Equal(" Same.TXT |1", remote["same.txt"]);
 
-        Assert.Equal(new[] { "Same.TXT", "changed.txt", "Data\\New.txt" }, HM.GetFilesToDownload(local, remote));
+        Assert.Equal(new[] { "Same.TXT", "changed.txt", "Data\\New.txt" }, HttpManager.GetFilesToDownload(local, remote));
         remote["same.txt"] = "same.txt|1";
-        Assert.Equal(new[] { "changed.txt", "Data\\New.txt" }, HM.GetFilesToDownload(local, remote));
+        Assert.Equal(new[] { "changed.txt", "Data\\New.txt" }, HttpManager.GetFilesToDownload(local, remote));
     }
 
     // Serves the update folder on 127.0.0.1 at a free port.

@@ -53,22 +53,22 @@ namespace Updater
             if( File.Exists(localManifestPath) )
             {
                 var localContents = File.ReadAllText(localManifestPath);
-                localFiles = HM.ParseManifest(localContents);
+                localFiles = HttpManager.ParseManifest(localContents);
             }
 
             var manifestUrl = baseUrl + ManifestName;
             WL(sw, "Downloading manifest");
-            var manifestContents = HM.DownloadManifest(manifestUrl);
-            var remoteFiles = HM.ParseManifest(manifestContents);
+            var manifestContents = HttpManager.DownloadManifest(manifestUrl);
+            var remoteFiles = HttpManager.ParseManifest(manifestContents);
 
-            var filesToDownload = HM.GetFilesToDownload(localFiles, remoteFiles);
+            var filesToDownload = HttpManager.GetFilesToDownload(localFiles, remoteFiles);
 
             // -------- Download Files --------
             WL(sw, "Waiting for game to close");
             Thread.Sleep(1000);
 
             WL(sw, "Downloading files");
-            HM.DownloadFiles(sw, baseUrl, filesToDownload);
+            HttpManager.DownloadFiles(sw, baseUrl, filesToDownload);
 
             File.WriteAllText(localManifestPath, manifestContents);
 
@@ -84,7 +84,7 @@ namespace Updater
                     // It's ok if this fails (delete all as admin to prevent this from happening)
                     try
                     {
-                        if( (Directory.Exists(path) || File.Exists(path)) && !HM.IsInsideFolder(Environment.CurrentDirectory, path) )
+                        if( (Directory.Exists(path) || File.Exists(path)) && !HttpManager.IsInsideFolder(Environment.CurrentDirectory, path) )
                             throw new IOException("Path is outside the game folder: " + path);
                         if( Directory.Exists(path) ) Directory.Delete(path, true);
                         if( File.Exists(path) ) File.Delete(path);

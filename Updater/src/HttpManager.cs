@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.IO;
 using System.Net;
 
-// HM is HTTP manager
-
 namespace Updater
 {
-    public class HM : USO
+    public class HttpManager : USO
     {
-        private HM() { }
+        private HttpManager() { }
 
         public static string DownloadManifest( string url )
         {
