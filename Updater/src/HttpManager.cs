@@ -5,7 +5,7 @@ using System.Net;
 
 namespace Updater
 {
-    public class HttpManager : USO
+    public class HttpManager : Logger
     {
         private HttpManager() { }
 

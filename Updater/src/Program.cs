@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace Updater
 {
-    internal class Program : USO
+    internal class Program : Logger
     {
         const string ManifestName = "UpdateManifest.txt";
         const string RemoveName = "UpdateRemoveList.txt";

@@ -3,7 +3,7 @@ using System.IO;
 
 namespace Updater
 {
-    public abstract class USO
+    public abstract class Logger
     {
         protected static void WL( StreamWriter sw, string text )
         {
